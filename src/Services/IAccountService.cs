@@ -2,11 +2,11 @@ namespace Elnolia.Web.Services;
 public interface IAccountService
 {
     /// <summary>
-    /// ok reports success; message carries the reason shown on failure.
+    /// Ok reports success; Error carries the reason shown on failure.
     /// </summary>
-    Task<(bool ok,string code,string role,string name,string message)> ValidateLogin(string code, string password);
+    Task<(bool Ok,string? UserCode,string? Role,string? FullName,string Error)> ValidateLogin(string code, string password);
     /// <summary>
     /// Joining requires a sponsorId for referral placement.
     /// </summary>
-    Task<(bool ok,string code,string message)> Join(string sponsorId, string name, string email, string mobile, string password);
+    Task<(bool Created,string UserCode,string Error)> Join(string sponsorId, string name, string email, string mobile, string password);
 }

@@ -1,0 +1,50 @@
+-- Elnolia database for the MariaDB stand-in of SQL Server: load it into a database named dbo.
+CREATE FUNCTION SYSUTCDATETIME() RETURNS DATETIME(6) NOT DETERMINISTIC RETURN UTC_TIMESTAMP(6);
+
+CREATE TABLE Ranks(RankId INT PRIMARY KEY, RankName VARCHAR(50) NOT NULL);
+CREATE TABLE Plans(PlanId INT AUTO_INCREMENT PRIMARY KEY, PlanName VARCHAR(50) NOT NULL,
+  Amount DECIMAL(18,2) NOT NULL, RankId INT NOT NULL REFERENCES Ranks(RankId));
+CREATE TABLE Users(UserCode CHAR(8) PRIMARY KEY, SponsorCode CHAR(8) NULL REFERENCES Users(UserCode),
+  FullName VARCHAR(100) NOT NULL, Email VARCHAR(150) NOT NULL, Mobile VARCHAR(20) NOT NULL,
+  PasswordHash VARCHAR(100) NOT NULL, RoleName VARCHAR(10) NOT NULL, IsActive BOOLEAN NOT NULL DEFAULT 1,
+  PlanId INT NULL REFERENCES Plans(PlanId), ActivatedAt DATETIME(6) NULL,
+  CreatedAt DATETIME(6) NOT NULL DEFAULT UTC_TIMESTAMP(6), INDEX(SponsorCode));
+CREATE TABLE UserRanks(UserCode CHAR(8) PRIMARY KEY REFERENCES Users(UserCode), RankId INT NOT NULL REFERENCES Ranks(RankId));
+CREATE TABLE Wallets(UserCode CHAR(8) PRIMARY KEY REFERENCES Users(UserCode), AvailableBalance DECIMAL(18,2) NOT NULL DEFAULT 0);
+CREATE TABLE WalletLedger(LedgerId BIGINT AUTO_INCREMENT PRIMARY KEY, UserCode CHAR(8) NOT NULL REFERENCES Users(UserCode),
+  Amount DECIMAL(18,2) NOT NULL, EntryType VARCHAR(20) NOT NULL, Reason VARCHAR(250) NULL, CreatedBy CHAR(8) NULL,
+  CreatedAt DATETIME(6) NOT NULL DEFAULT UTC_TIMESTAMP(6), INDEX(UserCode));
+CREATE TABLE Deposits(DepositId BIGINT AUTO_INCREMENT PRIMARY KEY, UserCode CHAR(8) NOT NULL REFERENCES Users(UserCode),
+  Amount DECIMAL(18,2) NOT NULL, TransactionId VARCHAR(100) NULL, ScreenshotPath VARCHAR(260) NULL,
+  Status VARCHAR(10) NOT NULL DEFAULT 'Pending', ReviewedBy CHAR(8) NULL, ReviewNote VARCHAR(250) NULL,
+  ReviewedAt DATETIME(6) NULL, CreatedAt DATETIME(6) NOT NULL DEFAULT UTC_TIMESTAMP(6), INDEX(UserCode));
+CREATE TABLE Withdrawals(WithdrawalId BIGINT AUTO_INCREMENT PRIMARY KEY, UserCode CHAR(8) NOT NULL REFERENCES Users(UserCode),
+  Amount DECIMAL(18,2) NOT NULL, RoyaltyCharge DECIMAL(18,2) NOT NULL, NetPayable DECIMAL(18,2) NOT NULL, Remarks VARCHAR(250) NULL,
+  Status VARCHAR(10) NOT NULL DEFAULT 'Pending', ReviewedBy CHAR(8) NULL, ReviewNote VARCHAR(250) NULL,
+  ReviewedAt DATETIME(6) NULL, CreatedAt DATETIME(6) NOT NULL DEFAULT UTC_TIMESTAMP(6), INDEX(UserCode));
+CREATE TABLE DepositAccounts(DepositAccountId INT AUTO_INCREMENT PRIMARY KEY, DisplayName VARCHAR(100) NOT NULL,
+  UpiId VARCHAR(100) NULL, QrImagePath VARCHAR(260) NULL, AccountHolder VARCHAR(100) NULL, BankName VARCHAR(100) NULL,
+  AccountNumber VARCHAR(40) NULL, IFSC VARCHAR(20) NULL, BranchName VARCHAR(100) NULL, IsActive BOOLEAN NOT NULL DEFAULT 1,
+  UpdatedBy CHAR(8) NULL, UpdatedAt DATETIME(6) NOT NULL DEFAULT UTC_TIMESTAMP(6));
+CREATE TABLE MemberKycDocuments(KycDocumentId BIGINT AUTO_INCREMENT PRIMARY KEY, UserCode CHAR(8) NOT NULL REFERENCES Users(UserCode),
+  Category VARCHAR(20) NOT NULL, DocumentType VARCHAR(50) NOT NULL, FrontFilePath VARCHAR(260) NOT NULL,
+  BackFilePath VARCHAR(260) NULL, Status VARCHAR(10) NOT NULL DEFAULT 'Pending',
+  CreatedAt DATETIME(6) NOT NULL DEFAULT UTC_TIMESTAMP(6), INDEX(UserCode));
+CREATE TABLE RoyaltyCashWallet(PoolId INT PRIMARY KEY, Balance DECIMAL(18,2) NOT NULL DEFAULT 0);
+CREATE TABLE RoyaltyCashLedger(LedgerId BIGINT AUTO_INCREMENT PRIMARY KEY, PoolId INT NOT NULL REFERENCES RoyaltyCashWallet(PoolId),
+  Amount DECIMAL(18,2) NOT NULL, EntryType VARCHAR(20) NOT NULL, Note VARCHAR(250) NULL, CreatedBy CHAR(8) NULL,
+  CreatedAt DATETIME(6) NOT NULL DEFAULT UTC_TIMESTAMP(6));
+
+INSERT Ranks VALUES(1,'Starter'),(2,'Spartan');
+INSERT Plans(PlanId,PlanName,Amount,RankId) VALUES(1,'Starter',1000,1),(2,'Spartan',5000,2);
+-- The first sponsor; initial password Admin@2026 (see README).
+INSERT Users(UserCode,SponsorCode,FullName,Email,Mobile,PasswordHash,RoleName) VALUES('EL000001',NULL,'Administrator',
+  'admin@elnolia.local','0000000000','$2a$11$fQK2YksUAIk9En.qABkU../F2ZqPI96b1AAiMhC1kr/.kfQpsq65e','Admin');
+INSERT Wallets VALUES('EL000001',0);
+INSERT RoyaltyCashWallet VALUES(1,0);
+
+-- The downline of userCode counted by level; level 1 holds the direct referrals.
+CREATE PROCEDURE sp_Network_LevelDetails(IN userCode CHAR(8))
+  WITH RECURSIVE d AS (SELECT u.UserCode, u.IsActive, 1 AS Level FROM Users u WHERE u.SponsorCode=userCode
+    UNION ALL SELECT u.UserCode, u.IsActive, d.Level+1 FROM Users u JOIN d ON u.SponsorCode=d.UserCode)
+  SELECT d.Level, COUNT(*) AS Members, SUM(d.IsActive) AS ActiveMembers FROM d GROUP BY d.Level ORDER BY d.Level;
