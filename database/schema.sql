@@ -48,3 +48,26 @@ CREATE PROCEDURE sp_Network_LevelDetails(IN userCode CHAR(8))
   WITH RECURSIVE d AS (SELECT u.UserCode, u.IsActive, 1 AS Level FROM Users u WHERE u.SponsorCode=userCode
     UNION ALL SELECT u.UserCode, u.IsActive, d.Level+1 FROM Users u JOIN d ON u.SponsorCode=d.UserCode)
   SELECT d.Level, COUNT(*) AS Members, SUM(d.IsActive) AS ActiveMembers FROM d GROUP BY d.Level ORDER BY d.Level;
+
+CREATE PROCEDURE sp_Network_Direct(IN userCode CHAR(8))
+  SELECT u.UserCode, u.FullName, u.CreatedAt AS JoinedAt, IF(u.IsActive, 'Active', 'Inactive') AS Status
+  FROM Users u WHERE u.SponsorCode=userCode ORDER BY u.CreatedAt;
+
+-- Every downline member after its sponsor: rows are ordered by their path from userCode.
+CREATE PROCEDURE sp_Network_Tree(IN userCode CHAR(8))
+  WITH RECURSIVE d AS (SELECT u.UserCode, u.FullName, u.SponsorCode, 1 AS Level, CAST(u.UserCode AS CHAR(1000)) AS Path
+      FROM Users u WHERE u.SponsorCode=userCode
+    UNION ALL SELECT u.UserCode, u.FullName, u.SponsorCode, d.Level+1, CONCAT(d.Path, '/', u.UserCode)
+      FROM Users u JOIN d ON u.SponsorCode=d.UserCode)
+  SELECT d.Level, d.UserCode, d.FullName, d.SponsorCode FROM d ORDER BY d.Path;
+
+CREATE PROCEDURE sp_Member_MyWalletLedger(IN UserCode CHAR(8))
+  SELECT l.CreatedAt, l.EntryType, l.Amount, l.Reason FROM WalletLedger l WHERE l.UserCode=UserCode ORDER BY l.LedgerId DESC;
+
+CREATE PROCEDURE sp_Member_DepositAccounts()
+  SELECT a.DisplayName, a.UpiId, a.AccountHolder, a.BankName, a.AccountNumber, a.IFSC, a.BranchName, a.QrImagePath
+  FROM DepositAccounts a WHERE a.IsActive=1 ORDER BY a.DepositAccountId;
+
+CREATE PROCEDURE sp_Member_Kyc_List(IN userCode CHAR(8))
+  SELECT k.Category, k.DocumentType, k.Status, k.CreatedAt FROM MemberKycDocuments k
+  WHERE k.UserCode=userCode ORDER BY k.KycDocumentId DESC;
