@@ -71,3 +71,21 @@ CREATE PROCEDURE sp_Member_DepositAccounts()
 CREATE PROCEDURE sp_Member_Kyc_List(IN userCode CHAR(8))
   SELECT k.Category, k.DocumentType, k.Status, k.CreatedAt FROM MemberKycDocuments k
   WHERE k.UserCode=userCode ORDER BY k.KycDocumentId DESC;
+
+CREATE PROCEDURE sp_Admin_Wallet_Report()
+  SELECT u.UserCode, u.FullName, u.RoleName, w.AvailableBalance FROM Users u JOIN Wallets w ON w.UserCode=u.UserCode ORDER BY u.UserCode;
+
+DELIMITER //
+-- Changes the balance by the signed amount and records it in the ledger.
+CREATE PROCEDURE sp_Admin_Wallet_Adjust(IN UserCode CHAR(8), IN Amount DECIMAL(18,2), IN EntryType VARCHAR(20),
+  IN Reason VARCHAR(250), IN Admin CHAR(8))
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM Wallets w WHERE w.UserCode=UserCode) THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT='Member ID not found.';
+  END IF;
+  START TRANSACTION;
+  UPDATE Wallets w SET w.AvailableBalance=w.AvailableBalance+Amount WHERE w.UserCode=UserCode;
+  INSERT WalletLedger(UserCode,Amount,EntryType,Reason,CreatedBy) VALUES(UserCode,Amount,EntryType,Reason,Admin);
+  COMMIT;
+END//
+DELIMITER ;

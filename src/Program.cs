@@ -10,6 +10,7 @@ else
 builder.Services.AddScoped<IAccountService, AccountService>();
 builder.Services.AddScoped<IDashboardService, DashboardService>();
 builder.Services.AddScoped<INetworkService, NetworkService>();
+builder.Services.AddScoped<IFinanceService, FinanceService>();
 builder.Services.AddAuthentication("ElnoliaCookie").AddCookie("ElnoliaCookie", o =>
 {
     o.LoginPath = "/Account/Login";
