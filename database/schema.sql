@@ -89,3 +89,48 @@ BEGIN
   COMMIT;
 END//
 DELIMITER ;
+
+CREATE PROCEDURE sp_Admin_Users_List()
+  SELECT u.UserCode, u.FullName, u.SponsorCode, u.Email, u.Mobile, p.PlanName, IF(u.IsActive, 'Active', 'Inactive') AS Status,
+    u.CreatedAt, u.ActivatedAt
+  FROM Users u LEFT JOIN Plans p ON p.PlanId=u.PlanId WHERE u.RoleName='Member' ORDER BY u.CreatedAt DESC;
+
+CREATE PROCEDURE sp_Admin_Users_PendingActivation()
+  SELECT u.UserCode, u.FullName, u.SponsorCode, u.CreatedAt FROM Users u
+  WHERE u.RoleName='Member' AND u.PlanId IS NULL ORDER BY u.CreatedAt;
+
+CREATE PROCEDURE sp_Admin_Plans_List()
+  SELECT p.PlanId, p.PlanName, p.Amount, r.RankName FROM Plans p JOIN Ranks r ON r.RankId=p.RankId ORDER BY p.Amount;
+
+CREATE PROCEDURE sp_Admin_User_SetStatus(IN UserCode CHAR(8), IN IsActive BOOLEAN, IN AdminCode CHAR(8))
+  UPDATE Users u SET u.IsActive=IsActive WHERE u.UserCode=UserCode AND u.RoleName='Member';
+
+DELIMITER //
+-- Records the plan and the activation time, and gives the member the plan's rank.
+CREATE PROCEDURE sp_Admin_User_ActivateWithPlan(IN UserCode CHAR(8), IN PlanId INT, IN AdminCode CHAR(8))
+BEGIN
+  DECLARE planRank INT DEFAULT (SELECT p.RankId FROM Plans p WHERE p.PlanId=PlanId);
+  IF NOT EXISTS (SELECT 1 FROM Users u WHERE u.UserCode=UserCode AND u.RoleName='Member') THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT='Member ID not found.';
+  END IF;
+  IF planRank IS NULL THEN
+    SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT='Plan not found.';
+  END IF;
+  START TRANSACTION;
+  UPDATE Users u SET u.PlanId=PlanId, u.ActivatedAt=SYSUTCDATETIME() WHERE u.UserCode=UserCode;
+  INSERT UserRanks(UserCode, RankId) VALUES(UserCode, planRank) ON DUPLICATE KEY UPDATE RankId=planRank;
+  COMMIT;
+END//
+DELIMITER ;
+
+-- Each member with its direct referrals and its whole downline counted.
+CREATE PROCEDURE sp_Admin_NetworkSummary()
+  WITH RECURSIVE d AS (SELECT u.UserCode AS RootCode, u.UserCode FROM Users u
+    UNION ALL SELECT d.RootCode, u.UserCode FROM Users u JOIN d ON u.SponsorCode=d.UserCode)
+  SELECT m.UserCode, m.FullName, m.SponsorCode, (SELECT COUNT(*) FROM Users c WHERE c.SponsorCode=m.UserCode) AS DirectCount,
+    COUNT(*) - 1 AS DownlineCount
+  FROM Users m JOIN d ON d.RootCode=m.UserCode WHERE m.RoleName='Member'
+  GROUP BY m.UserCode, m.FullName, m.SponsorCode ORDER BY m.UserCode;
+
+CREATE PROCEDURE sp_Admin_Level_Report(IN RootUserCode CHAR(8))
+  CALL sp_Network_LevelDetails(RootUserCode);
