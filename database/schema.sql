@@ -134,3 +134,44 @@ CREATE PROCEDURE sp_Admin_NetworkSummary()
 
 CREATE PROCEDURE sp_Admin_Level_Report(IN RootUserCode CHAR(8))
   CALL sp_Network_LevelDetails(RootUserCode);
+
+CREATE PROCEDURE sp_Admin_RoyaltyCash_Ledger()
+  SELECT l.CreatedAt, l.EntryType, l.Amount, l.Note, l.CreatedBy FROM RoyaltyCashLedger l ORDER BY l.LedgerId DESC;
+
+-- The members who share a distribution: active Members of rank Spartan.
+CREATE VIEW SpartanMembers AS SELECT u.UserCode FROM Users u JOIN UserRanks ur ON ur.UserCode=u.UserCode
+  JOIN Ranks r ON r.RankId=ur.RankId WHERE u.RoleName='Member' AND u.IsActive=1 AND r.RankName='Spartan';
+
+DELIMITER //
+CREATE PROCEDURE sp_Admin_RoyaltyCash_Fund(IN Amount DECIMAL(18,2), IN SourceNote VARCHAR(250), IN Admin CHAR(8))
+BEGIN
+  DECLARE pool INT DEFAULT (SELECT MIN(w.PoolId) FROM RoyaltyCashWallet w);
+  START TRANSACTION;
+  UPDATE RoyaltyCashWallet w SET w.Balance=w.Balance+Amount WHERE w.PoolId=pool;
+  INSERT RoyaltyCashLedger(PoolId,Amount,EntryType,Note,CreatedBy) VALUES(pool,Amount,'Fund',SourceNote,Admin);
+  COMMIT;
+END//
+
+-- Shares the pool equally, rounded down to the paisa, among the Spartan members; returns what was paid and to how many.
+CREATE PROCEDURE sp_Admin_RoyaltyCash_CloseAndDistribute(IN Admin CHAR(8))
+BEGIN
+  DECLARE pool INT DEFAULT (SELECT MIN(w.PoolId) FROM RoyaltyCashWallet w);
+  DECLARE poolBalance DECIMAL(18,2);
+  DECLARE recipients INT DEFAULT 0;
+  DECLARE payout DECIMAL(18,2) DEFAULT 0;
+  START TRANSACTION;
+  SELECT w.Balance INTO poolBalance FROM RoyaltyCashWallet w WHERE w.PoolId=pool FOR UPDATE;
+  SELECT COUNT(*) INTO recipients FROM SpartanMembers;
+  IF recipients > 0 THEN SET payout = TRUNCATE(poolBalance / recipients, 2); END IF;
+  IF payout > 0 THEN
+    UPDATE Wallets w JOIN SpartanMembers s ON s.UserCode=w.UserCode SET w.AvailableBalance=w.AvailableBalance+payout;
+    INSERT WalletLedger(UserCode,Amount,EntryType,Reason,CreatedBy)
+      SELECT s.UserCode, payout, 'Royalty', 'Royalty pool distribution', Admin FROM SpartanMembers s;
+    UPDATE RoyaltyCashWallet w SET w.Balance=w.Balance-payout*recipients WHERE w.PoolId=pool;
+    INSERT RoyaltyCashLedger(PoolId,Amount,EntryType,Note,CreatedBy)
+      VALUES(pool,-payout*recipients,'Distribution',CONCAT('Shared among ',recipients,' Spartan IDs'),Admin);
+  END IF;
+  COMMIT;
+  SELECT payout*recipients AS TotalDistributed, IF(payout > 0, recipients, 0) AS RecipientCount;
+END//
+DELIMITER ;
