@@ -20,8 +20,7 @@ public class AccountTests
     [Fact]
     public async Task JoinShowsTheNewIdOnTheLoginPage()
     {
-        var page = await new Browser().Post("/Account/Join", null, "SponsorId=" + Site.Admin, "FullName=Ann Member",
-            "Email=ann@example.com", "Mobile=9876543210", "Password=" + Site.Password, "ConfirmPassword=" + Site.Password);
+        var page = await new Browser().JoinPage();
         Assert.Equal("/Account/Login", page.Url);
         Assert.Matches("Your Elnolia ID is EL\\d{6}\\.", page.Html);
     }
@@ -29,9 +28,7 @@ public class AccountTests
     [Fact]
     public async Task JoinWithAnUnknownSponsorReturnsTheForm()
     {
-        var page = await new Browser().Post("/Account/Join", null, "SponsorId=ZZ999999", "FullName=Nobody", "Email=n@example.com",
-            "Mobile=9876543210", "Password=" + Site.Password, "ConfirmPassword=" + Site.Password);
-        Assert.Contains("Sponsor ID was not found or is inactive.", page.Html);
+        Assert.Contains("Sponsor ID was not found or is inactive.", (await new Browser().JoinPage("ZZ999999")).Html);
     }
 
     [Fact]

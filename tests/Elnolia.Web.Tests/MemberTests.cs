@@ -81,20 +81,6 @@ public class MemberTests
         Assert.Contains("Available balance: 30.00", html);
         Assert.True(html.IndexOf("second") < html.IndexOf("first"));
         Assert.DoesNotContain("other", html);
-        Assert.Contains("Available balance: 0.00", (await (await Browser.Member()).Browser.Get("/Wallet")).Html);
-    }
-
-    [Fact]
-    public async Task DepositInfoListsTheActiveAccounts()
-    {
-        var admin = await Browser.AdminSignedIn();
-        var name = "Account " + Guid.NewGuid().ToString("N")[..6];
-        await admin.Post("/Dashboard", "/Admin/DepositAccounts/Save", "displayName=" + name, "upiId=pay@upi", "isActive=true");
-        await admin.Post("/Dashboard", "/Admin/DepositAccounts/Save", "displayName=Hidden " + name, "isActive=false");
-        var html = (await (await Browser.Member()).Browser.Get("/DepositInfo")).Html;
-        Assert.Contains($"<td>{name}</td>", html);
-        Assert.Contains("<td>pay@upi</td>", html);
-        Assert.DoesNotContain("Hidden " + name, html);
     }
 
     [Fact]

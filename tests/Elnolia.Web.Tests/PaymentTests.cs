@@ -8,14 +8,11 @@ public class PaymentTests
     private static Task<Page> Adjust(Browser admin, string code, string amount, string entryType = "AdminCredit", string reason = "Opening credit")
         => admin.Post("/Admin/Payment/Wallet", "/Admin/Payment/WalletAdjust", "userCode=" + code, "amount=" + amount, "entryType=" + entryType, "reason=" + reason);
 
-    /// <summary>
-    /// Finds the member's pending request on an admin list and posts the status for it.
-    /// </summary>
-    private static async Task<Page> Review(Browser admin, string list, string action, string code, string status)
-    {
-        var id = Regex.Match((await admin.Get(list)).Html, $"<td>(\\d+)</td>\\s*<td>{code}</td>").Groups[1].Value;
-        return await admin.Post(list, action, "id=" + id, "status=" + status, "note=Checked");
-    }
+    private static async Task<string> PendingId(Browser admin, string kind, string code)
+        => Regex.Match((await admin.Get($"/Admin/Payment/{kind}s")).Html, $"<td>(\\d+)</td>\\s*<td>{code}</td>").Groups[1].Value;
+
+    private static Task<Page> Review(Browser admin, string kind, string id, string status)
+        => admin.Post($"/Admin/Payment/{kind}s", $"/Admin/Payment/{kind}Status", "id=" + id, "status=" + status, "note=Checked");
 
     private static Task<Page> Deposit(Browser member, string amount = "1000")
         => member.Post("/Payment/Deposit", null, "Amount=" + amount, "TransactionId=UTR42", "@Screenshot=pay.png");
@@ -50,11 +47,11 @@ public class PaymentTests
         var admin = await Browser.AdminSignedIn();
         var (member, code) = await Browser.Member();
         await Deposit(member);
-        var id = Regex.Match((await admin.Get("/Admin/Payment/Deposits")).Html, $"<td>(\\d+)</td>\\s*<td>{code}</td>").Groups[1].Value;
-        await admin.Post("/Admin/Payment/Deposits", "/Admin/Payment/DepositStatus", "id=" + id, "status=Approved", "note=ok");
-        await admin.Post("/Admin/Payment/Deposits", "/Admin/Payment/DepositStatus", "id=" + id, "status=Approved", "note=again");
+        var id = await PendingId(admin, "Deposit", code);
+        await Review(admin, "Deposit", id, "Approved");
+        await Review(admin, "Deposit", id, "Approved");
         await Deposit(member, "300");
-        await Review(admin, "/Admin/Payment/Deposits", "/Admin/Payment/DepositStatus", code, "Rejected");
+        await Review(admin, "Deposit", await PendingId(admin, "Deposit", code), "Rejected");
         var wallet = (await member.Get("/Wallet")).Html;
         Assert.Contains("Available balance: 1,000.00", wallet);
         Assert.Single(Regex.Matches(wallet, "<td>Deposit</td>"));
@@ -66,10 +63,8 @@ public class PaymentTests
     public async Task ReviewRefusesAStatusOtherThanApprovedOrRejected()
     {
         var admin = await Browser.AdminSignedIn();
-        var page = await admin.Post("/Admin/Payment/Deposits", "/Admin/Payment/DepositStatus", "id=1", "status=Pending", "note=x");
-        Assert.Equal(HttpStatusCode.BadRequest, page.Status);
-        page = await admin.Post("/Admin/Payment/Withdrawals", "/Admin/Payment/WithdrawalStatus", "id=1", "status=Paid", "note=x");
-        Assert.Equal(HttpStatusCode.BadRequest, page.Status);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Review(admin, "Deposit", "1", "Pending")).Status);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Review(admin, "Withdrawal", "1", "Paid")).Status);
     }
 
     [Fact]
@@ -111,8 +106,8 @@ public class PaymentTests
         await member.Post("/Payment/Withdraw", null, "Amount=300");
         decimal Pool(string html) => decimal.Parse(Regex.Match(html, "<th>Royalty</th><td>([\\d,.]+)</td>").Groups[1].Value);
         var before = Pool((await admin.Get("/Admin/Dashboard")).Html);
-        await Review(admin, "/Admin/Payment/Withdrawals", "/Admin/Payment/WithdrawalStatus", code, "Approved");
-        await Review(admin, "/Admin/Payment/Withdrawals", "/Admin/Payment/WithdrawalStatus", code, "Rejected");
+        await Review(admin, "Withdrawal", await PendingId(admin, "Withdrawal", code), "Approved");
+        await Review(admin, "Withdrawal", await PendingId(admin, "Withdrawal", code), "Rejected");
         Assert.Equal(before + 40, Pool((await admin.Get("/Admin/Dashboard")).Html));
         var wallet = (await member.Get("/Wallet")).Html;
         Assert.Contains("Available balance: 600.00", wallet);

@@ -23,8 +23,10 @@ public class RoyaltyTests
         Assert.Contains($"value=\"{name}\"", (await admin.Get("/Admin/DepositAccounts?id=" + id)).Html);
         page = await admin.Post("/Admin/DepositAccounts?id=" + id, "/Admin/DepositAccounts/Save", "depositAccountId=" + id, "DisplayName=Edited " + name, "isActive=true");
         Assert.Matches($"<td>{id}</td>\\s*<td>Edited {name}</td>[^$]*?<img src=\"/uploads/deposit-qr/\\w+\\.png\"", page.Html);
+        await admin.Post("/Admin/DepositAccounts", "/Admin/DepositAccounts/Save", "DisplayName=Hidden " + name, "isActive=false");
         var html = (await (await Browser.Member()).Browser.Get("/DepositInfo")).Html;
         Assert.Matches($"<td>Edited {name}</td>[^$]*?<img src=\"/uploads/deposit-qr/\\w+\\.png\"", html);
+        Assert.DoesNotContain("Hidden " + name, html);
     }
 
     [Fact]

@@ -50,12 +50,12 @@ public sealed class Browser
         return await Read(await _client.PostAsync(action ?? page, content));
     }
 
-    public async Task<string> Join(string sponsor = Site.Admin, string name = "Test Member")
-    {
-        var page = await Post("/Account/Join", null, "SponsorId=" + sponsor, "FullName=" + name, "Email=m@example.com",
+    public Task<Page> JoinPage(string sponsor = Site.Admin, string name = "Test Member")
+        => Post("/Account/Join", null, "SponsorId=" + sponsor, "FullName=" + name, "Email=m@example.com",
             "Mobile=9876543210", "Password=" + Site.Password, "ConfirmPassword=" + Site.Password);
-        return Regex.Match(page.Html, "Your Elnolia ID is (\\w{8})").Groups[1].Value;
-    }
+
+    public async Task<string> Join(string sponsor = Site.Admin, string name = "Test Member")
+        => Regex.Match((await JoinPage(sponsor, name)).Html, "Your Elnolia ID is (\\w{8})").Groups[1].Value;
 
     public Task<Page> Login(string code, string password = Site.Password, string form = "/Account/Login")
         => Post(form, null, "UserCode=" + code, "Password=" + password);
