@@ -29,7 +29,7 @@ public sealed class FinanceService(ISqlConnectionFactory factory) : IFinanceServ
         var charge = Math.Round(amount * 0.10m, 2);
         await db.ExecuteAsync("INSERT dbo.Withdrawals(UserCode,Amount,RoyaltyCharge,NetPayable,Remarks,Status) VALUES(@userCode,@amount,@charge,@net,@remarks,'Pending')",
             new { userCode, amount, charge, net = amount - charge, remarks }, tx);
-        await Ledger(db, tx, userCode, -amount, "Withdrawal", "Withdrawal request", userCode, false);
+        await Ledger(db, tx, userCode, -amount, "Withdrawal", "Withdrawal request", userCode);
     });
 
     public async Task<IEnumerable<dynamic>> GetTransactions(string userCode, string? type)
@@ -71,7 +71,7 @@ public sealed class FinanceService(ISqlConnectionFactory factory) : IFinanceServ
         if (await db.ExecuteAsync("UPDATE dbo.Deposits SET Status=@status,ReviewedBy=@adminCode,ReviewNote=@note,ReviewedAt=SYSUTCDATETIME() WHERE DepositId=@id AND Status='Pending'",
             new { id, status, adminCode, note }, tx) == 0 || status != "Approved") return;
         var deposit = await db.QuerySingleAsync("SELECT UserCode,Amount FROM dbo.Deposits WHERE DepositId=@id", new { id }, tx);
-        await Ledger(db, tx, (string)deposit.UserCode, (decimal)deposit.Amount, "Deposit", $"Deposit #{id} approved", adminCode, true);
+        await Credit(db, tx, (string)deposit.UserCode, (decimal)deposit.Amount, "Deposit", $"Deposit #{id} approved", adminCode);
     });
 
     /// <summary>
@@ -84,7 +84,7 @@ public sealed class FinanceService(ISqlConnectionFactory factory) : IFinanceServ
         var w = await db.QuerySingleAsync("SELECT UserCode,Amount,RoyaltyCharge FROM dbo.Withdrawals WHERE WithdrawalId=@id", new { id }, tx);
         if (status == "Rejected")
         {
-            await Ledger(db, tx, (string)w.UserCode, (decimal)w.Amount, "WithdrawalReturn", $"Withdrawal #{id} rejected", adminCode, true);
+            await Credit(db, tx, (string)w.UserCode, (decimal)w.Amount, "WithdrawalReturn", $"Withdrawal #{id} rejected", adminCode);
             return;
         }
         var poolId = await db.ExecuteScalarAsync<int>("SELECT MIN(PoolId) FROM dbo.RoyaltyCashWallet", null, tx);
@@ -95,15 +95,20 @@ public sealed class FinanceService(ISqlConnectionFactory factory) : IFinanceServ
     });
 
     /// <summary>
-    /// Writes a signed ledger row, and with credit also adds the amount to the wallet.
+    /// Adds the amount to the wallet and writes its ledger row.
     /// </summary>
-    private static async Task Ledger(IDbConnection db, IDbTransaction tx, string userCode, decimal amount, string entryType, string reason, string createdBy, bool credit)
+    private static async Task Credit(IDbConnection db, IDbTransaction tx, string userCode, decimal amount, string entryType, string reason, string createdBy)
     {
-        if (credit)
-            await db.ExecuteAsync("UPDATE dbo.Wallets SET AvailableBalance=AvailableBalance+@amount WHERE UserCode=@userCode", new { userCode, amount }, tx);
-        await db.ExecuteAsync("INSERT dbo.WalletLedger(UserCode,Amount,EntryType,Reason,CreatedBy) VALUES(@userCode,@amount,@entryType,@reason,@createdBy)",
-            new { userCode, amount, entryType, reason, createdBy }, tx);
+        await db.ExecuteAsync("UPDATE dbo.Wallets SET AvailableBalance=AvailableBalance+@amount WHERE UserCode=@userCode", new { userCode, amount }, tx);
+        await Ledger(db, tx, userCode, amount, entryType, reason, createdBy);
     }
+
+    /// <summary>
+    /// Writes one signed ledger row for a balance change.
+    /// </summary>
+    private static Task Ledger(IDbConnection db, IDbTransaction tx, string userCode, decimal amount, string entryType, string reason, string createdBy)
+        => db.ExecuteAsync("INSERT dbo.WalletLedger(UserCode,Amount,EntryType,Reason,CreatedBy) VALUES(@userCode,@amount,@entryType,@reason,@createdBy)",
+            new { userCode, amount, entryType, reason, createdBy }, tx);
 
     private async Task InTransaction(Func<IDbConnection, IDbTransaction, Task> work)
     {
